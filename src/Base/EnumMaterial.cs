@@ -91,4 +91,30 @@ namespace RENVEBEX.Base
         Enum_Disable,
         Enum_Enable
     }
+
+    public enum UICommandIndex
+    {
+        Cancel = 0
+    }
+
+    /// <summary>
+    /// The 4-bit status field of ContensMediaData.
+    /// </summary>
+    public enum EnumMediaStatus
+    {
+        MediaStatus_None = 0,
+        MediaStatus_Not_Selected = 1,
+        MediaStatus_Creatting = 2,
+        MadiaStatus_Verifying = 3,
+        MediaStatus_Error = 4
+    }
+
+    public enum EnumSystem
+    {
+        /// <summary>
+        /// Posted by the creation timer; the main window answers it as
+        /// AppWindowMssageType.WM_SENDONTIMER, so both keep one number.
+        /// </summary>
+        WM_POSTCURRRENTDATA = 32790
+    }
 }

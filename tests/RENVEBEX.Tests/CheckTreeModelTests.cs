@@ -1,0 +1,31 @@
+using RENVEBEX.Model;
+using Xunit;
+
+namespace RENVEBEX.Tests
+{
+    public class CheckTreeModelTests
+    {
+        [Fact]
+        public void CheckingCascadesDownAndChildrenDecideTheRoot()
+        {
+            CheckTreeModel root = new CheckTreeModel();
+            for (int i = 0; i < 3; i++)
+            {
+                root.Children.Add(new CheckTreeModel { Parent = root });
+            }
+
+            root.IsChecked = true;
+            Assert.All(root.Children, child => Assert.True(child.IsChecked));
+            Assert.True(root.IsChecked);
+
+            root.Children[0].IsChecked = false;
+            Assert.Null(root.IsChecked);
+            Assert.True(root.Children[1].IsChecked);
+            Assert.True(root.Children[2].IsChecked);
+
+            root.Children[1].IsChecked = false;
+            root.Children[2].IsChecked = false;
+            Assert.False(root.IsChecked);
+        }
+    }
+}
