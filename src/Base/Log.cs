@@ -45,13 +45,13 @@ namespace RENVEBEX.Base
         }
 
         /// <summary>
-        /// Values are appended to msg with no separator. Null becomes "Null", and reference types
-        /// other than string add nothing. For example, Write("n=", 5, null) logs "n=5Null".
+        /// Values fill the placeholders of msg. Null becomes "Null", and reference types other than
+        /// string become empty. For example, Write("n={0}{1}", 5, null) logs "n=5Null".
         /// </summary>
         public static void Write(string msg, params object[] values)
         {
-            string temp_msg = MakeValueAvailable(values);
-            string log = AppendStackInfo(msg + temp_msg);
+            object[] temp_values = MakeValueAvailable(values);
+            string log = AppendStackInfo(string.Format(msg, temp_values));
             logger.Log(LogLevel.INFO, log);
         }
 
@@ -74,14 +74,13 @@ namespace RENVEBEX.Base
 
         #region Private methods
 
-        private static string MakeValueAvailable(params object[] values)
+        private static object[] MakeValueAvailable(params object[] values)
         {
-            StringBuilder builder = new StringBuilder();
-            foreach (var val in values)
+            object[] result = new object[values.Length];
+            for (int i = 0; i < values.Length; i++)
             {
-                builder.AppendFormat(GetParameterInfo(val));
+                result[i] = GetParameterInfo(values[i]);
             }
-            var result = builder.ToString();
             return result;
         }
 

@@ -795,8 +795,9 @@ namespace RENVEBEX.ViewModel
                 for (int i = 0; i < this.MainItems.Count; i++)
                 {
                     ContensMediaData itemData = new ContensMediaData();
-                    // ContentsID is the 1-based position of the panel in MainItems.
-                    itemData.ContentsID = (byte)(i + 1);
+                    // ContentsID is the panel's content number from the main INI, as the engine
+                    // knows it, for example "02" gives 2.
+                    itemData.ContentsID = (byte)int.Parse(this.MainItems[i].ID);
 
                     ///根节点
                     if (this.MainItems[i].TreeViewItems.Count > 0)

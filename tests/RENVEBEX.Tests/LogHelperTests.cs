@@ -14,11 +14,13 @@ namespace RENVEBEX.Tests
             string marker = Guid.NewGuid().ToString("N");
 
             LogHelper.Write("info " + marker);
+            LogHelper.Write("area {0}*{1} " + marker, 1920, null);
             LogHelper.WriteException(new InvalidOperationException("error " + marker));
             LogHelper.UnInit();
 
             string[] lines = LogHelper.GetAllLogPath().SelectMany(File.ReadAllLines).Where(line => line.Contains(marker)).ToArray();
             Assert.Contains(lines, line => line.Contains("[INFO]") && line.Contains("info " + marker));
+            Assert.Contains(lines, line => line.Contains("[INFO]") && line.Contains("area 1920*Null " + marker));
             Assert.Contains(lines, line => line.Contains("[ERROR]") && line.Contains("error " + marker));
         }
     }
