@@ -208,6 +208,7 @@ namespace RENVEBEX
                     if (!this.IsCanStartApp(startArgs))
                     {
                         Current.Shutdown();
+                        return;
                     }
                 }
                 else
@@ -221,6 +222,7 @@ namespace RENVEBEX
                     }
                     LogHelper.Write(string.Format("Start Args:{0}", "NULL"));
                     Current.Shutdown();
+                    return;
                 }
 
                 // The working directory becomes the program folder, so relative file paths do not
@@ -304,7 +306,10 @@ namespace RENVEBEX
                     string languageFilePath = Directory.GetParent(Process.GetCurrentProcess().MainModule.FileName).FullName + Path.DirectorySeparatorChar + LangDirectory + Path.DirectorySeparatorChar + currentLanguage + ".xaml";
                     if (File.Exists(languageFilePath))
                     {
-                        languageResource = XamlReader.Load(new FileStream(languageFilePath, FileMode.Open, FileAccess.Read)) as ResourceDictionary;
+                        using (FileStream languageStream = new FileStream(languageFilePath, FileMode.Open, FileAccess.Read))
+                        {
+                            languageResource = XamlReader.Load(languageStream) as ResourceDictionary;
+                        }
                         LogHelper.Write(string.Format("Current Language:{0}", currentLanguage.ToString()));
                     }
                     // Falls back to the built-in dictionary when the file is missing or does not

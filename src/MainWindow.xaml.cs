@@ -109,6 +109,8 @@ namespace RENVEBEX
         static extern bool DeleteMenu(IntPtr hMenu, uint uPosition, uint uFlags);
         [DllImport("user32", EntryPoint = "GetDC")]
         internal static extern IntPtr GetDC(IntPtr ptr);
+        [DllImport("user32", EntryPoint = "ReleaseDC")]
+        internal static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
 
         [DllImport("user32.dll")]
@@ -135,6 +137,7 @@ namespace RENVEBEX
                 SetProcessDPIAware();
                 IntPtr desktopWnd = MainWindow.GetDC(IntPtr.Zero);
                 currentDPI = GetDeviceCaps(desktopWnd, LOGPIXELSX);//logx 便是代表水平dot per inch 的常数
+                MainWindow.ReleaseDC(IntPtr.Zero, desktopWnd);
             }
             catch (Exception e)
             {
@@ -495,9 +498,8 @@ string.Format("Current System DPI:{0}%", currentDPI));
                                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                                         {
                                             OnShowComboDlg(message, list);
+                                            MainWindowViewModel.Instance.ToStartTimer();
                                         }));
-
-                                    MainWindowViewModel.Instance.ToStartTimer();
                                 }
                                 else
                                 {

@@ -18,7 +18,7 @@ namespace RENVEBEX
             {
                 if (value == null)
                 {
-                    return 0;
+                    return 0d;
                 }
                 var adjustWidth = 0.0;
 

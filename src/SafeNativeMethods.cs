@@ -16,7 +16,7 @@ namespace RENVEBEX
         [DllImport("PCHMAppComDT.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr OutPutView(string lpstrAppName, string lpstrView);
         [DllImport("kernel32", CharSet = CharSet.Auto)]
-        internal static extern Int64 GetPrivateProfileString(string section, string key, string def, StringBuilder retval, int size, string filePath);
+        internal static extern UInt32 GetPrivateProfileString(string section, string key, string def, StringBuilder retval, int size, string filePath);
 
         /// <summary>
         /// No CharSet is given, so names marshal as ANSI, which matches the A entry point.

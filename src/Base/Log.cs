@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Text;
 
@@ -122,8 +123,7 @@ namespace RENVEBEX.Base
                 string fileName = sf.GetFileName();
                 if (fileName.Contains("."))
                 {
-                    int length = fileName.LastIndexOf(".");
-                    fileName = fileName.Substring(length + 1, fileName.Length - length - 1);
+                    fileName = Path.GetFileNameWithoutExtension(fileName);
                 }
                 string newMsg = Convert.ToString(string.Format("{0}.{1}() ", fileName, sf.GetMethod().Name)) + msg;
                 return newMsg;

@@ -163,17 +163,17 @@ namespace RENVEBEX.Model
                 {
                     _isChecked = value;
 
-                    // Only true or false cascades. Setting null changes just this node, leaving
-                    // its children and its parent as they are.
+                    // Only true or false cascades down. Setting null leaves the children as they
+                    // are, but the parent is re-evaluated for every value.
                     if (_isChecked.HasValue)
                     {
                         // During this loop each child re-evaluates this node. This node can
                         // briefly become null and then settle back to the value once every child
                         // matches it.
                         SetChildrenChecked(_isChecked.Value);
-
-                        VerifyParentCheckState();
                     }
+
+                    VerifyParentCheckState();
 
                     this.OnPropertyChanged("IsChecked");
                 }
@@ -194,12 +194,17 @@ namespace RENVEBEX.Model
 
         /// <summary>
         /// Recomputes the parent from its siblings. All true gives true, all false gives false, and
-        /// a mix of true and false gives null. A sibling that is null counts in neither group.
+        /// a mix of true and false, or any sibling that is null, gives null.
         /// </summary>
         private void VerifyParentCheckState()
         {
             if (Parent == null || Parent.Children.Count == 0)
             {
+                return;
+            }
+            if (Parent.Children.Any(p => !p.IsChecked.HasValue))
+            {
+                Parent.IsChecked = null;
                 return;
             }
 

@@ -723,18 +723,23 @@ namespace RENVEBEX.ViewModel
             //打开设备管理器
             try
             {
-                System.Diagnostics.Process p = new System.Diagnostics.Process();
-                p.StartInfo.FileName = "cmd.exe";
-                // Redirecting standard input requires UseShellExecute to be false. The command
-                // typed into the hidden shell opens the snap-in through its file association.
-                p.StartInfo.UseShellExecute = false;
-                p.StartInfo.CreateNoWindow = true;
-                p.StartInfo.RedirectStandardError = true;
-                p.StartInfo.RedirectStandardOutput = true;
-                p.StartInfo.RedirectStandardInput = true;
-                p.Start();
-                p.StandardInput.WriteLine("devmgmt.msc");
-                p.StandardInput.WriteLine("exit");
+                using (System.Diagnostics.Process p = new System.Diagnostics.Process())
+                {
+                    p.StartInfo.FileName = "cmd.exe";
+                    // Redirecting standard input requires UseShellExecute to be false. The command
+                    // typed into the hidden shell opens the snap-in through its file association.
+                    p.StartInfo.UseShellExecute = false;
+                    p.StartInfo.CreateNoWindow = true;
+                    p.StartInfo.RedirectStandardError = true;
+                    p.StartInfo.RedirectStandardOutput = true;
+                    p.StartInfo.RedirectStandardInput = true;
+                    p.Start();
+                    p.StandardInput.WriteLine("devmgmt.msc");
+                    p.StandardInput.WriteLine("exit");
+                    // The shell has both lines; closing the pipe releases it, and disposing the
+                    // process releases its handle.
+                    p.StandardInput.Close();
+                }
             }
             catch (Exception ex)
             {

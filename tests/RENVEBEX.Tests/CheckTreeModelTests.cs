@@ -27,5 +27,27 @@ namespace RENVEBEX.Tests
             root.Children[2].IsChecked = false;
             Assert.False(root.IsChecked);
         }
+
+        [Fact]
+        public void APartialChildMakesItsAncestorsPartial()
+        {
+            CheckTreeModel root = new CheckTreeModel();
+            CheckTreeModel middle = new CheckTreeModel { Parent = root };
+            CheckTreeModel sibling = new CheckTreeModel { Parent = root };
+            root.Children.Add(middle);
+            root.Children.Add(sibling);
+            for (int i = 0; i < 2; i++)
+            {
+                middle.Children.Add(new CheckTreeModel { Parent = middle });
+            }
+            root.IsChecked = true;
+
+            middle.Children[0].IsChecked = false;
+            Assert.Null(middle.IsChecked);
+            Assert.Null(root.IsChecked);
+
+            sibling.IsChecked = false;
+            Assert.Null(root.IsChecked);
+        }
     }
 }

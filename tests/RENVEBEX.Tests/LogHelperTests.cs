@@ -15,12 +15,14 @@ namespace RENVEBEX.Tests
 
             LogHelper.Write("info " + marker);
             LogHelper.Write("area {0}*{1} " + marker, 1920, null);
+            LogHelper.Write("title {0} " + marker, "{Recovery}");
             LogHelper.WriteException(new InvalidOperationException("error " + marker));
             LogHelper.UnInit();
 
             string[] lines = LogHelper.GetAllLogPath().SelectMany(File.ReadAllLines).Where(line => line.Contains(marker)).ToArray();
             Assert.Contains(lines, line => line.Contains("[INFO]") && line.Contains("info " + marker));
             Assert.Contains(lines, line => line.Contains("[INFO]") && line.Contains("area 1920*Null " + marker));
+            Assert.Contains(lines, line => line.Contains("[INFO]") && line.Contains("title {Recovery} " + marker));
             Assert.Contains(lines, line => line.Contains("[ERROR]") && line.Contains("error " + marker));
         }
     }
