@@ -157,7 +157,7 @@ namespace RENVEBEX
                 {
                     // Posted rather than sent, so this launch does not wait for the running window
                     // to handle it.
-                    SafeNativeMethods.PostMessage(process.MainWindowHandle, 0x8000, IntPtr.Zero, IntPtr.Zero);
+                    SafeNativeMethods.PostMessage(process.MainWindowHandle, (int)AppWindowMssageType.None, IntPtr.Zero, IntPtr.Zero);
                 }
                 return false;
             }
@@ -171,7 +171,7 @@ namespace RENVEBEX
                     Process process = GetExistCurrentProcess();
                     if (process != null)
                     {
-                        SafeNativeMethods.PostMessage(process.MainWindowHandle, 0x8000, IntPtr.Zero, IntPtr.Zero);
+                        SafeNativeMethods.PostMessage(process.MainWindowHandle, (int)AppWindowMssageType.None, IntPtr.Zero, IntPtr.Zero);
                     }
 
                     return false;
@@ -217,7 +217,7 @@ namespace RENVEBEX
                     if (process != null)
                     {
                         LogHelper.Write(string.Format("exe exist:True,Line 210"));
-                        SafeNativeMethods.PostMessage(process.MainWindowHandle, 0x8000, IntPtr.Zero, IntPtr.Zero);
+                        SafeNativeMethods.PostMessage(process.MainWindowHandle, (int)AppWindowMssageType.None, IntPtr.Zero, IntPtr.Zero);
                         LogHelper.Write(string.Format("exe exist MainWindowHandle:{0},Line 212", process.MainWindowHandle));
                     }
                     LogHelper.Write(string.Format("Start Args:{0}", "NULL"));

@@ -346,7 +346,7 @@ string.Format("Current System DPI:{0}%", currentDPI));
 
         unsafe IntPtr WndProc(IntPtr hwnd, int msgType, IntPtr winParam, IntPtr ptrParam, ref bool handled)
         {
-            if (msgType == 0x7E)
+            if (msgType == (int)AppWindowMssageType.WM_DISPLAYCHANGE)
             {
                 IntPtr mainWindow = Process.GetCurrentProcess().MainWindowHandle;
                 LogHelper.Write(String.Format("Main Window Handle:{0}", mainWindow));
@@ -357,7 +357,7 @@ string.Format("Current System DPI:{0}%", currentDPI));
                 handled = true;
                 return IntPtr.Zero;
             }
-            else if (msgType == 0x1A)
+            else if (msgType == (int)AppWindowMssageType.WM_SETTINGCHANGE)
             {
                 IntPtr mainWindow = Process.GetCurrentProcess().MainWindowHandle;
                 SafeNativeMethods.PostMessage(mainWindow, (int)AppWindowMssageType.WM_UPDATE_WINDOW_POS, IntPtr.Zero, IntPtr.Zero);
@@ -371,18 +371,18 @@ string.Format("Current System DPI:{0}%", currentDPI));
                 handled = true;
                 return IntPtr.Zero;
             }
-            else if (msgType == 0x0112)
+            else if (msgType == (int)AppWindowMssageType.WM_SYSCOMMAND)
             {
                 if (settinghaschange)
                 {
                     IntPtr mainWindow = Process.GetCurrentProcess().MainWindowHandle;
-                    SafeNativeMethods.PostMessage(mainWindow, 0x7E, IntPtr.Zero, IntPtr.Zero);
+                    SafeNativeMethods.PostMessage(mainWindow, (int)AppWindowMssageType.WM_DISPLAYCHANGE, IntPtr.Zero, IntPtr.Zero);
                 }
                 settinghaschange = false;
                 return IntPtr.Zero;
             }
-            else if (msgType >= 0x8000
-                && msgType <= 0x8016)
+            else if (msgType >= (int)AppWindowMssageType.None
+                && msgType <= (int)AppWindowMssageType.WM_SENDONTIMER)
             {
             }
             else
@@ -532,11 +532,11 @@ string.Format("Current System DPI:{0}%", currentDPI));
                         break;
 
                     case AppWindowMssageType.WM_SET_PROCESSBAR_MAX:
-                        if (Marshal.ReadInt32(winParam) == 1)
+                        if (Marshal.ReadInt32(winParam) == (int)EnumProgressType.EveryProgress)
                         {
                             MainWindowViewModel.Instance.MediaProgressValue = MainWindowViewModel.Instance.ProgressMaxValue;
                         }
-                        else if (Marshal.ReadInt32(winParam) == 2)
+                        else if (Marshal.ReadInt32(winParam) == (int)EnumProgressType.TotalProgress)
                         {
                             MainWindowViewModel.Instance.TotalProgressValue = MainWindowViewModel.Instance.ProgressMaxValue;
                         }

@@ -115,6 +115,6 @@ namespace RENVEBEX.Base
         /// Posted by the creation timer; the main window answers it as
         /// AppWindowMssageType.WM_SENDONTIMER, so both keep one number.
         /// </summary>
-        WM_POSTCURRRENTDATA = 32790
+        WM_POSTCURRRENTDATA = (int)AppWindowMssageType.WM_SENDONTIMER
     }
 }
