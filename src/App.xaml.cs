@@ -144,7 +144,7 @@ namespace RENVEBEX
         /// </summary>
         private bool IsCanStartApp(string startArgs)
         {
-            LogHelper.Write(string.Format("Start Args:{0}", string.IsNullOrWhiteSpace(startArgs) == true ? "null" : startArgs));
+            LogHelper.Write(string.Format("Start Args:{0}", string.IsNullOrWhiteSpace(startArgs) ? "null" : startArgs));
             if (string.IsNullOrWhiteSpace(startArgs))
             {
                 return false;
@@ -167,7 +167,7 @@ namespace RENVEBEX
                 // never hold it.
                 if (!this.CheckMultiInstance())
                 {
-                    LogHelper.Write(string.Format("exe exist:True"));
+                    LogHelper.Write("exe exist:True");
                     Process process = GetExistCurrentProcess();
                     if (process != null)
                     {
@@ -216,11 +216,11 @@ namespace RENVEBEX
                     Process process = GetExistCurrentProcess();
                     if (process != null)
                     {
-                        LogHelper.Write(string.Format("exe exist:True,Line 210"));
+                        LogHelper.Write("exe exist:True,Line 210");
                         SafeNativeMethods.PostMessage(process.MainWindowHandle, (int)AppWindowMssageType.None, IntPtr.Zero, IntPtr.Zero);
                         LogHelper.Write(string.Format("exe exist MainWindowHandle:{0},Line 212", process.MainWindowHandle));
                     }
-                    LogHelper.Write(string.Format("Start Args:{0}", "NULL"));
+                    LogHelper.Write("Start Args:NULL");
                     Current.Shutdown();
                     return;
                 }
@@ -310,7 +310,7 @@ namespace RENVEBEX
                         {
                             languageResource = XamlReader.Load(languageStream) as ResourceDictionary;
                         }
-                        LogHelper.Write(string.Format("Current Language:{0}", currentLanguage.ToString()));
+                        LogHelper.Write(string.Format("Current Language:{0}", currentLanguage));
                     }
                     // Falls back to the built-in dictionary when the file is missing or does not
                     // load as a ResourceDictionary.
@@ -335,13 +335,13 @@ namespace RENVEBEX
                 {
                     // On this path no dictionaries are merged at all, and CurrentLanguage stays
                     // "en-US".
-                    LogHelper.Write(string.Format("LoadString failed"));
+                    LogHelper.Write("LoadString failed");
                 }
                 SafeNativeMethods.FreeLibrary(GardavanMuiModule);
             }
             else
             {
-                LogHelper.Write(string.Format("LoadLibrary GardavanMUILang.dll failed"));
+                LogHelper.Write("LoadLibrary GardavanMUILang.dll failed");
             }
         }
 

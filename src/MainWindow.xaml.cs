@@ -422,19 +422,19 @@ string.Format("Current System DPI:{0}%", currentDPI));
                         ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), null, EnumMessageIconType.WarningImageTemplate.ToString());
                         break;
                     case AppWindowMssageType.WM_ERROR_AND_EXIT_OK_ICONWARNING:
-                        if (ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), null, EnumMessageIconType.WarningImageTemplate.ToString()) == true)
+                        if (ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), null, EnumMessageIconType.WarningImageTemplate.ToString()))
                         {
                             this.Close();
                         }
                         break;
                     case AppWindowMssageType.WM_ERROR_AND_EXIT_OK_ICONINFO:
-                        if (ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), null, EnumMessageIconType.InformationImageTemplate.ToString()) == true)
+                        if (ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), null, EnumMessageIconType.InformationImageTemplate.ToString()))
                         {
                             this.Close();
                         }
                         break;
                     case AppWindowMssageType.WM_ERROR_AND_EXIT_OK_ICONERROR:
-                        if (ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), null, EnumMessageIconType.ErrorImageTemplate.ToString()) == true)
+                        if (ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), null, EnumMessageIconType.ErrorImageTemplate.ToString()))
                         {
                             this.Close();
                         }
@@ -486,8 +486,7 @@ string.Format("Current System DPI:{0}%", currentDPI));
                         break;
                     case AppWindowMssageType.WM_MSG_WITH_COMBOBOX:
                         {
-                            string windowstring = String.Empty;
-                            windowstring = new string((char*)ptrParam.ToPointer());
+                            string windowstring = new string((char*)ptrParam.ToPointer());
                             if (!string.IsNullOrWhiteSpace(windowstring))
                             {
                                 string[] list = windowstring.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
@@ -593,7 +592,7 @@ string.Format("Current System DPI:{0}%", currentDPI));
         {
 
             LogHelper.Write("WM_MSG_WITH_COMBOBOX 1");
-            RENVEBEXMessageDialog dlg = ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), Application.Current.TryFindResource(EnumButtonType.Common_Cancel.ToString()), list.ToList()); ;
+            RENVEBEXMessageDialog dlg = ShowMessageBox(message.ToString(), Application.Current.TryFindResource(EnumButtonType.Common_Ok.ToString()), Application.Current.TryFindResource(EnumButtonType.Common_Cancel.ToString()), list.ToList());
             bool? result = dlg.ShowDialog();
             LogHelper.Write("WM_MSG_WITH_COMBOBOX 2");
             if (result.HasValue && result.Value)
@@ -699,7 +698,7 @@ string.Format("Current System DPI:{0}%", currentDPI));
 
             RECT winRect = new RECT();
             winRect.left = (int)Left;        // X position of rectangle (pixels)
-            winRect.right = (int)(Left + Width); ;      // The right x-coordinate, in pixels.
+            winRect.right = (int)(Left + Width);      // The right x-coordinate, in pixels.
             winRect.top = (int)Top;         // Y position of rectangle (pixels)
             winRect.bottom = (int)(Top + Height);      // The bottom y-coordinate, in pixels.
 
@@ -711,8 +710,8 @@ string.Format("Current System DPI:{0}%", currentDPI));
                 monitorInfo.cbSize = 40;
                 GetMonitorInfo(monitor, ref monitorInfo);
 
-                x = (int)(monitorInfo.rcWork.right) - monitorInfo.rcWork.left;
-                y = (int)(monitorInfo.rcWork.bottom) - monitorInfo.rcWork.top;
+                x = monitorInfo.rcWork.right - monitorInfo.rcWork.left;
+                y = monitorInfo.rcWork.bottom - monitorInfo.rcWork.top;
                 LogHelper.Write("Current Work Area: {0}*{1}", x, y);
             }
             catch (Exception e)

@@ -51,8 +51,7 @@ namespace RENVEBEX.Base
         /// </summary>
         public static void Write(string msg, params object[] values)
         {
-            object[] temp_values = MakeValueAvailable(values);
-            string log = AppendStackInfo(string.Format(msg, temp_values));
+            string log = AppendStackInfo(string.Format(msg, MakeValueAvailable(values)));
             logger.Log(LogLevel.INFO, log);
         }
 
@@ -125,7 +124,7 @@ namespace RENVEBEX.Base
                 {
                     fileName = Path.GetFileNameWithoutExtension(fileName);
                 }
-                string newMsg = Convert.ToString(string.Format("{0}.{1}() ", fileName, sf.GetMethod().Name)) + msg;
+                string newMsg = string.Format("{0}.{1}() ", fileName, sf.GetMethod().Name) + msg;
                 return newMsg;
             }
             catch (Exception)

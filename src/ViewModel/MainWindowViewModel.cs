@@ -849,7 +849,7 @@ namespace RENVEBEX.ViewModel
                             DiscSetItemModel discSetItemModel = contentsItemModel.DiscSetItemList.FirstOrDefault(p => p.ID == this.MainItems[i].DiscSetItems[j].ID);
                             for (int k = 0; k < discSetItemModel.DiscItemList.Count; k++)
                             {
-                                itemData.MediaID = itemData.MediaID = Convert.ToByte(discSetItemModel.DiscItemList[k].ID.Substring(discSetItemModel.DiscItemList[k].ID.Length - 2, 2));
+                                itemData.MediaID = Convert.ToByte(discSetItemModel.DiscItemList[k].ID.Substring(discSetItemModel.DiscItemList[k].ID.Length - 2, 2));
                                 itemData.FlagMediaStatus = 0;
                                 itemData.FlagMediaSelection = 0;
                                 LogHelper.Write(string.Format("------------------Content Name:{0},ComBox Name:{1},Item Name:{2},Value:{3}----------------",
@@ -892,7 +892,7 @@ namespace RENVEBEX.ViewModel
             IntPtr pointer = IntPtr.Zero;
             try
             {
-                ContensMediaData tem = new ContensMediaData();
+                ContensMediaData consMediaData = new ContensMediaData();
                 ///同步数据至Com
                 int[] datas = new int[contentItemSize];
                 int size = Marshal.SizeOf(datas[0]) * datas.Length;
@@ -912,7 +912,6 @@ namespace RENVEBEX.ViewModel
 
                     foreach (int data in datas)
                     {
-                        ContensMediaData consMediaData = tem;
                         consMediaData.SetValue(data);
 
                         // Only entries for this panel's content and its currently selected disc
@@ -1082,7 +1081,7 @@ namespace RENVEBEX.ViewModel
             {
                 foreach (ContentsItemModel itemModel in this.ContentsItems)
                 {
-                    string section = string.Format("Contents");
+                    string section = "Contents";
                     string key = "ContentsTitle";
                     string noText = string.Empty;
                     string value = this.ReadFile(section, key, noText, itemModel.ContentPath);
