@@ -135,9 +135,9 @@ namespace RENVEBEX
             try
             {
                 SetProcessDPIAware();
-                IntPtr desktopWnd = MainWindow.GetDC(IntPtr.Zero);
-                currentDPI = GetDeviceCaps(desktopWnd, LOGPIXELSX);//logx 便是代表水平dot per inch 的常数
-                MainWindow.ReleaseDC(IntPtr.Zero, desktopWnd);
+                IntPtr screenDC = MainWindow.GetDC(IntPtr.Zero);
+                currentDPI = GetDeviceCaps(screenDC, LOGPIXELSX);//logx 便是代表水平dot per inch 的常数
+                MainWindow.ReleaseDC(IntPtr.Zero, screenDC);
             }
             catch (Exception e)
             {
@@ -192,7 +192,7 @@ string.Format("Current System DPI:{0}%", currentDPI));
 
             listView.AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(Thumb_DragDelta), true);
 
-            StateChanged += (e, i) => 
+            StateChanged += (sender, e) => 
             {
                 UpdateWinPos(0, 0);
             };
@@ -206,7 +206,7 @@ string.Format("Current System DPI:{0}%", currentDPI));
                     MaxWidth -= 1;
                 };
 
-            Loaded += (e, i) =>
+            Loaded += (sender, e) =>
             {
                 EnumVisual(listView);
             };
@@ -776,13 +776,13 @@ string.Format("Current System DPI:{0}%", currentDPI));
         {
             try
             {
-                var vol = new DEVMODE();
-                EnumDisplaySettings(null, ENUM_CURRENT_SETTINGS, ref vol);
+                var devMode = new DEVMODE();
+                EnumDisplaySettings(null, ENUM_CURRENT_SETTINGS, ref devMode);
 
                 dDpi = CurrentDPI / 100.0f;
                 LogHelper.Write("Current DPI: {0}", dDpi);
 
-                UpdateWinPos(vol.dmPelsWidth, vol.dmPelsHeight);
+                UpdateWinPos(devMode.dmPelsWidth, devMode.dmPelsHeight);
             }
             catch (Exception ex)
             {

@@ -208,11 +208,11 @@ namespace RENVEBEX.Model
                 return;
             }
 
-            var TrueCount = Parent.Children.Where(p => p.IsChecked.HasValue && p.IsChecked.Value);
-            var FalseCount = Parent.Children.Where(p => p.IsChecked.HasValue && p.IsChecked.Value == false);
-            if (TrueCount != null && TrueCount.Count() > 0)
+            var checkedSiblings = Parent.Children.Where(p => p.IsChecked.HasValue && p.IsChecked.Value);
+            var uncheckedSiblings = Parent.Children.Where(p => p.IsChecked.HasValue && p.IsChecked.Value == false);
+            if (checkedSiblings != null && checkedSiblings.Count() > 0)
             {
-                if (FalseCount == null || FalseCount.Count() == 0)
+                if (uncheckedSiblings == null || uncheckedSiblings.Count() == 0)
                 {
                     // Writing through the parent's setter repeats this check one level up, so the
                     // change climbs to the root.
@@ -225,9 +225,9 @@ namespace RENVEBEX.Model
                     return;
                 }
             }
-            if (FalseCount != null && FalseCount.Count() > 0)
+            if (uncheckedSiblings != null && uncheckedSiblings.Count() > 0)
             {
-                if (TrueCount == null || TrueCount.Count() == 0)
+                if (checkedSiblings == null || checkedSiblings.Count() == 0)
                 {
                     Parent.IsChecked = false;
                 }

@@ -623,7 +623,7 @@ namespace RENVEBEX.ViewModel
             // AutoReset keeps the timer firing until Stop is called.
             createTimer.AutoReset = true;
             createTimer.Interval = TIMERINTERVAL;
-            createTimer.Elapsed += (e, i) =>
+            createTimer.Elapsed += (sender, e) =>
             {
                 try
                 {
